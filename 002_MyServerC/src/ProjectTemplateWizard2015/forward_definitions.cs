@@ -24,4 +24,8 @@ namespace EnvDTE {
         [DispId(207)]
         ProjectItem AddFromFileCopy([MarshalAs(UnmanagedType.BStr), In] string FilePath);
     }
+    [ComImport, TypeIdentifier,
+        GuidAttribute("0B48100A-473E-433C-AB8F-66B9739AB620")]
+    public interface ProjectItem {
+    }
 }
