@@ -66,10 +66,10 @@ namespace AspNet5LicenseGenerator.KenGen
             if (_successProjects.Count > 0)
             {
                 sb.AppendLine(ResourceHelper.GetResourceValue(ResourceHelper.ResourceName.GEN_SUCCESS));
-                foreach (var i in _successProjects)
+                foreach (var project in _successProjects)
                 {
                     sb.Append("- ");
-                    sb.AppendLine(i);
+                    sb.AppendLine(project);
                 }
                 sb.AppendLine();
             }
@@ -77,12 +77,12 @@ namespace AspNet5LicenseGenerator.KenGen
             if (_failedProjects.Count > 0)
             {
                 sb.AppendLine(ResourceHelper.GetResourceValue(ResourceHelper.ResourceName.GEN_FAILED));
-                foreach (var i in _failedProjects)
+                foreach (var project in _failedProjects)
                 {
                     sb.Append("- ");
-                    sb.Append(i.Key);
+                    sb.Append(project.Key);
                     sb.Append(": ");
-                    sb.AppendLine(i.Value.Message);
+                    sb.AppendLine(project.Value.Message);
                 }
             }
             if (sb.Length == 0)

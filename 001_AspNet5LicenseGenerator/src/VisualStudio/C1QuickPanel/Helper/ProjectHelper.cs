@@ -18,8 +18,8 @@ namespace AspNet5LicenseGenerator.Helper
 	{
 		internal static string GenerateKey(IVsSolution solution)
 		{
-			var hierarchy = GetLoadedProjects(solution);
-		    var generatorList = CreateGeneratorList(hierarchy);
+			var projects = GetLoadedProjects(solution);
+		    var generatorList = CreateGeneratorList(projects);
 
             Processor keyGen = Processor.Create(generatorList);
 			return keyGen.Run();
@@ -40,15 +40,15 @@ namespace AspNet5LicenseGenerator.Helper
 			}
 		}
 
-	    static IEnumerable<LicenseGenerator> CreateGeneratorList(IEnumerable<IVsProject> hierarchy)
+	    static IEnumerable<LicenseGenerator> CreateGeneratorList(IEnumerable<IVsProject> projects)
 	    {
 
-            foreach (var temp in hierarchy)
+            foreach (var vsProject in projects)
 	        {
-                object c;
-                ((IVsHierarchy)temp).GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_ExtObject, out c);
+                object extObject;
+                ((IVsHierarchy)vsProject).GetProperty(VSConstants.VSITEMID_ROOT, (int)__VSHPROPID.VSHPROPID_ExtObject, out extObject);
 
-                EnvDTE.Project project = c as Project;
+                EnvDTE.Project project = extObject as Project;
 
 	            if (project.FullName != "")
 	            {
