@@ -43,7 +43,7 @@ namespace AspNet5LicenseGenerator
         {
             get
             {
-                return this.package as System.IServiceProvider;
+                return this.package;
             }
         }
 

@@ -48,7 +48,7 @@ namespace AspNet5LicenseGenerator.KenGen
             try
             {
                 string licenseContent = this.GetLicenseContent(Products);
-                return ModifyStarupFile(licenseContent);
+                return ModifyStartupFile(licenseContent);
             }
             catch (Exception e)
             {
@@ -93,9 +93,9 @@ namespace AspNet5LicenseGenerator.KenGen
             return sb.ToString();
         }
 
-        private bool ModifyStarupFile(string licenseContent)
+        private bool ModifyStartupFile(string licenseContent)
         {
-            bool _isStarupModify = false;
+            bool isStartupModified = false;
             if (this.StartupFilePath != null)
             {
                 List<string> allLines = new List<string>(File.ReadAllLines(StartupFilePath));
@@ -108,12 +108,12 @@ namespace AspNet5LicenseGenerator.KenGen
                         if (endOfStartupClosingIndex > 0)
                         {
                             InjectCode(i, endOfStartupClosingIndex, allLines, licenseContent);
-                            _isStarupModify = true;
+                            isStartupModified = true;
                             break;
                         }
                     }
                 }
-                if (!_isStarupModify)
+                if (!isStartupModified)
                 {
                     throw new Exception(ResourceHelper.GetResourceValue(ResourceHelper.ResourceName.CODE_INJECT_FAILED));
                 }
@@ -125,13 +125,13 @@ namespace AspNet5LicenseGenerator.KenGen
                 {
                     if (e.Message.EndsWith("Startup.cs' is denied."))
                     {
-                        throw new Exception(ResourceHelper.GetResourceValue(ResourceHelper.ResourceName.STARTUP_FILE_DENIED)); ;
+                        throw new Exception(ResourceHelper.GetResourceValue(ResourceHelper.ResourceName.STARTUP_FILE_DENIED));
                     }
                     throw e;
                 }
 
             }
-            return _isStarupModify;
+            return isStartupModified;
         }
 
         private void InjectCode(int startIndex, int endIndex, List<string> allLines, string licenseContent)
